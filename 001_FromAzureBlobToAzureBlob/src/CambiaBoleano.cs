@@ -1,0 +1,9 @@
+using System;
+
+namespace FromAzureBlobToAzureBlob
+{
+    /// <summary>
+    /// Takes plain EventArgs, so a handler must cast to reach any specific data.
+    /// </summary>
+    public delegate void CambiaBoleano(Object sender, EventArgs e);
+}
