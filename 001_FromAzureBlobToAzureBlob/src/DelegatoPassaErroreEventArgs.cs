@@ -3,7 +3,6 @@ using System;
 
 namespace FromAzureBlobToAzureBlob
 {
-    public delegate void DelegatoPassaErrore(Object sender, EventArgs e);
     public class DelegatoPassaErroreEventArgs : EventArgs
     {
         private bool errore = false;
