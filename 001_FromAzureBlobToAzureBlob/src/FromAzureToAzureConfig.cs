@@ -346,25 +346,24 @@ namespace FromAzureBlobToAzureBlob
                     writriter.WriteStartAttribute("SourceName");
                     writriter.WriteString(sUSO.sourcename);
                     writriter.WriteEndAttribute();
-                    // sourcekey through description must be non-null, because ToString is called
-                    // on each of them.
+                    // A null field is written as an empty attribute, like SourceName.
                     writriter.WriteStartAttribute("SourceKey");
-                    writriter.WriteString(sUSO.sourcekey.ToString());
+                    writriter.WriteString(sUSO.sourcekey);
                     writriter.WriteEndAttribute();
                     writriter.WriteStartAttribute("SourceContainer");
-                    writriter.WriteString(sUSO.sourcecontainer.ToString());
+                    writriter.WriteString(sUSO.sourcecontainer);
                     writriter.WriteEndAttribute();
                     writriter.WriteStartAttribute("DestName");
-                    writriter.WriteString(sUSO.destname.ToString());
+                    writriter.WriteString(sUSO.destname);
                     writriter.WriteEndAttribute();
                     writriter.WriteStartAttribute("DestKey");
-                    writriter.WriteString(sUSO.destkey.ToString());
+                    writriter.WriteString(sUSO.destkey);
                     writriter.WriteEndAttribute();
                     writriter.WriteStartAttribute("DestContainer");
-                    writriter.WriteString(sUSO.descontainer.ToString());
+                    writriter.WriteString(sUSO.descontainer);
                     writriter.WriteEndAttribute();
                     writriter.WriteStartAttribute("Description");
-                    writriter.WriteString(sUSO.description.ToString());
+                    writriter.WriteString(sUSO.description);
                     writriter.WriteEndAttribute();
                     writriter.WriteEndElement();
                 }

@@ -54,6 +54,7 @@ namespace FromAzureBlobToAzureBlob
             idConfiguration = 0;
             fileconfig = new FromAzureToAzureConfig();
             fileconfig.Config(appNameForConfig);
+            ControllaNuovaVersione();
 
             CaricaDatiLicenza();
             
