@@ -639,7 +639,7 @@ namespace FromAzureBlobToAzureBlob
         {
             // A configuration with no id or no description goes through the save form. Otherwise
             // only the in-memory list changes, and it reaches disk when the window closes.
-            if ((idConfiguration == 0) || (string.IsNullOrEmpty(this.lblDEscription.Content.ToString().Trim())))
+            if ((idConfiguration == 0) || (string.IsNullOrEmpty(this.lblDEscription.Content?.ToString().Trim())))
             {
                 ApriFormConfigurazione(idConfiguration);
             }
