@@ -32,7 +32,7 @@ namespace Bralarex.Function.Site
                             + "<div>Best regards,</div><div>" + nomeSito + "</div>"
                             + "<p>Do not forward this email. The verify link is private.</p>"
                             + "</body></html>";
-            if (cultura.Substring(0, 2) == "it")
+            if (cultura?.StartsWith("it", StringComparison.Ordinal) == true)
             {
                 message.Subject = "Per piacere verifica IL tuo indirizzo email - " + nomeSito;
                 message.Body = "<html><head><meta content=\"text/html; charset=utf-8\" /></head><body>"
@@ -48,7 +48,15 @@ namespace Bralarex.Function.Site
 
             client.EnableSsl = false;
 
-            client.Send(message);
+            try
+            {
+                client.Send(message);
+            }
+            finally
+            {
+                message.Dispose();
+                client.Dispose();
+            }
         }
 
         public static void SendRecoverPasswordEmail(string mailfrom, string mailto, string cultura
@@ -65,7 +73,7 @@ namespace Bralarex.Function.Site
                             + "<div>Best regards,</div><div>" + nomeSito + "</div>"
                             + "<p>Do not forward this email. The verify link is private.</p>"
                             + "</body></html>";
-            if (cultura.Substring(0, 2) == "it")
+            if (cultura?.StartsWith("it", StringComparison.Ordinal) == true)
             {
                 message.Subject = "Token reimpostazione password - " + nomeSito;
                 message.Body = "<html><head><meta content=\"text/html; charset=utf-8\" /></head><body>"
@@ -81,7 +89,15 @@ namespace Bralarex.Function.Site
 
             client.EnableSsl = false;
 
-            client.Send(message);
+            try
+            {
+                client.Send(message);
+            }
+            finally
+            {
+                message.Dispose();
+                client.Dispose();
+            }
         }
 
         public static void SendEmailUser(string mailfrom, string mailto, string cultura
@@ -95,8 +111,8 @@ namespace Bralarex.Function.Site
                             + "<p>Dear " + HttpUtility.HtmlEncode(userName) + ", </p> <p>" + corpo + "</p>"
                             + "<div>Best regards,</div>" + nomeSito
                             + "</body></html>";
-            if (cultura.Trim().Length > 0)
-                if (cultura.Substring(0, 2) == "it")
+            if (cultura?.Trim().Length > 0)
+                if (cultura.StartsWith("it", StringComparison.Ordinal))
                 {
                 }
 
@@ -104,9 +120,15 @@ namespace Bralarex.Function.Site
 
             client.EnableSsl = false;
 
-            client.Send(message);
-            message.Dispose();
-            client.Dispose();
+            try
+            {
+                client.Send(message);
+            }
+            finally
+            {
+                message.Dispose();
+                client.Dispose();
+            }
         }
 
         public static string SendEmail(string mailfrom, string mailto
@@ -142,7 +164,11 @@ namespace Bralarex.Function.Site
                client.Credentials = basicCredential;
                 client.DeliveryMethod = SmtpDeliveryMethod.Network;
                 client.EnableSsl = autenticazioneSSL;
-                client.Host = serverSmtp;
+                // Without a server the client keeps the host of the mail settings.
+                if (serverSmtp.Trim().Length > 0)
+                {
+                    client.Host = serverSmtp;
+                }
                 System.Console.WriteLine(messaggioErrore);
 
             }
@@ -188,8 +214,13 @@ namespace Bralarex.Function.Site
                 System.Console.WriteLine(ex.Message.ToString());
                 return ex.Message.ToString() + " " + messaggioErrore;
             }
+            finally
+            {
+                message.Dispose();
+                client.Dispose();
+            }
         }
-        public static async void SendEmailTest()
+        public static async System.Threading.Tasks.Task SendEmailTest()
         {
             string emailBody = "test";
             string mailfrom = "info@sender.example";
@@ -229,7 +260,7 @@ namespace Bralarex.Function.Site
                             + "<div>Best regards,</div><div>" + nomeSito + "</div>"
                             + "<p>Do not forward this email. The verify link is private.</p>"
                             + "</body></html>";
-            if (cultura.Substring(0, 2) == "it")
+            if (cultura?.StartsWith("it", StringComparison.Ordinal) == true)
             {
                 message.Subject = "Ti suggerisco di usare " + nomeSito;
                 message.Body = "<html><head><meta content=\"text/html; charset=utf-8\" /></head><body>"
@@ -245,7 +276,15 @@ namespace Bralarex.Function.Site
 
             client.EnableSsl = false;
 
-            client.Send(message);
+            try
+            {
+                client.Send(message);
+            }
+            finally
+            {
+                message.Dispose();
+                client.Dispose();
+            }
         }
 
         public static System.Threading.Tasks.Task SendAsync(
@@ -262,7 +301,8 @@ namespace Bralarex.Function.Site
             System.Net.NetworkCredential basicCredential = new System.Net.NetworkCredential(utenteSmtp, pwdSmtp);
             smtpClient.Credentials = basicCredential;
 
-            smtpClient.EnableSsl = false;
+            // The credentials go only over a connection that STARTTLS has encrypted.
+            smtpClient.EnableSsl = true;
 
             return smtpClient.SendMailAsync(messaggio);
         }

@@ -10,7 +10,7 @@ namespace Bralarex.Function.Site
         {
             string sito = Request.Url.Host.ToLower();
             string sAlias = "";
-            if (Request.Params["Alias"] != null) sAlias = Request.QueryString["Alias"];
+            if (Request.QueryString["Alias"] != null) sAlias = Request.QueryString["Alias"];
             if (sAlias == "")
             {
                 return sito;

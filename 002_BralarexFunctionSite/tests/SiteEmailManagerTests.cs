@@ -1,11 +1,14 @@
 namespace Bralarex.Function.Site.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Net;
     using System.Net.Mail;
+    using System.Net.Security;
     using System.Net.Sockets;
+    using System.Security.Cryptography.X509Certificates;
     using System.Threading.Tasks;
     using netDumbster.smtp;
     using Xunit;
@@ -71,6 +74,9 @@ namespace Bralarex.Function.Site.Tests
             mail = Received();
             Assert.Equal("Per piacere verifica IL tuo indirizzo email - Site", mail.Subject);
             Assert.Contains("<p>Caro/a Tom, </p>", Body(mail));
+
+            SiteEmailManager.SendConfirmationEmail(From, To, null, "Site", "Tom", "http://site.example/verify?k=1");
+            Assert.Equal("Please Verify your Account - Site", Received().Subject);
         }
 
         [Fact]
@@ -83,6 +89,9 @@ namespace Bralarex.Function.Site.Tests
 
             SiteEmailManager.SendRecoverPasswordEmail(From, To, "it", "Site", "Tom", "http://site.example/reset?k=2");
             Assert.Equal("Token reimpostazione password - Site", Received().Subject);
+
+            SiteEmailManager.SendRecoverPasswordEmail(From, To, "", "Site", "Tom", "http://site.example/reset?k=2");
+            Assert.Equal("Password Reset Token - Site", Received().Subject);
         }
 
         [Fact]
@@ -95,6 +104,9 @@ namespace Bralarex.Function.Site.Tests
 
             SiteEmailManager.SendInvitationEmail(From, To, "it-IT", "Site", "http://site.example/join", "Ann");
             Assert.Equal("Ti suggerisco di usare Site", Received().Subject);
+
+            SiteEmailManager.SendInvitationEmail(From, To, "e", "Site", "http://site.example/join", "Ann");
+            Assert.Equal("I suggest you use Site", Received().Subject);
         }
 
         [Fact]
@@ -105,6 +117,9 @@ namespace Bralarex.Function.Site.Tests
             Assert.Equal(To, mail.ToAddresses.Single().Address);
             Assert.Equal("News - Site", mail.Subject);
             Assert.Contains("<p>Dear &lt;Tom&gt;, </p> <p>The text.</p>", Body(mail));
+
+            SiteEmailManager.SendEmailUser(From, To, "e", "Site", "Tom", "News", "The text.");
+            Assert.Equal("News - Site", Received().Subject);
         }
 
         [Fact]
@@ -130,6 +145,13 @@ namespace Bralarex.Function.Site.Tests
         }
 
         [Fact]
+        public void SendEmailWithAUserButNoServerSendsThroughTheMailSettings()
+        {
+            Assert.Equal("", SiteEmailManager.SendEmail(From, To, "Site", "Hello", "The text.", utenteSmtp: "user", pwdSmtp: "secret"));
+            Assert.Equal("Hello - [Site]", Received().Subject);
+        }
+
+        [Fact]
         public void SendEmailReturnsTheErrorWhenNoServerListens()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -142,14 +164,99 @@ namespace Bralarex.Function.Site.Tests
             Assert.Empty(server.ReceivedEmail);
         }
 
+        /// <summary>localhost.pfx is a self-signed certificate made for this test, which alone trusts it.</summary>
         [Fact]
-        public async Task SendAsyncSendsTheMessage()
+        public async Task SendAsyncSendsTheMessageAndTheCredentialsAfterStartTls()
         {
-            var message = new MailMessage(From, To) { Subject = "LicenseKey", Body = "user : Tom" };
-            await SiteEmailManager.SendAsync(message, "127.0.0.1", server.Configuration.Port, "user", "secret");
-            SmtpMessage mail = Received();
-            Assert.Equal("LicenseKey", mail.Subject);
-            Assert.Contains("user : Tom", Body(mail));
+            var certificate = new X509Certificate2("localhost.pfx", "test");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => c.GetCertHashString() == certificate.GetCertHashString();
+            try
+            {
+                Task<List<string>> session = ServeOneSessionWithStartTls(listener, certificate);
+                var message = new MailMessage(From, To) { Subject = "LicenseKey", Body = "user : Tom" };
+                await SiteEmailManager.SendAsync(message, "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "user", "secret");
+                List<string> lines = await session;
+
+                Assert.Equal("STARTTLS", lines[1]);
+                Assert.Contains(lines, l => l.StartsWith("tls AUTH LOGIN"));
+                Assert.Contains("tls Subject: LicenseKey", lines);
+                Assert.Contains("tls user : Tom", lines);
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = null;
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// One SMTP session on the listener that offers STARTTLS and AUTH LOGIN: the lines the client
+        /// sends, each one that came over TLS marked "tls ".
+        /// </summary>
+        private static async Task<List<string>> ServeOneSessionWithStartTls(TcpListener listener, X509Certificate2 certificate)
+        {
+            var lines = new List<string>();
+            using (TcpClient tcp = await listener.AcceptTcpClientAsync())
+            {
+                Stream stream = tcp.GetStream();
+                var reader = new StreamReader(stream);
+                var writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+                string tls = "";
+                writer.WriteLine("220 localhost");
+                string line;
+                while ((line = await reader.ReadLineAsync()) != null)
+                {
+                    lines.Add(tls + line);
+                    string command = line.Split(' ')[0].ToUpperInvariant();
+                    if (command == "EHLO")
+                    {
+                        writer.WriteLine("250-localhost");
+                        writer.WriteLine(tls == "" ? "250-STARTTLS" : "250-8BITMIME");
+                        writer.WriteLine("250 AUTH LOGIN");
+                    }
+                    else if (command == "STARTTLS")
+                    {
+                        writer.WriteLine("220 ready");
+                        var ssl = new SslStream(stream);
+                        await ssl.AuthenticateAsServerAsync(certificate);
+                        stream = ssl;
+                        reader = new StreamReader(stream);
+                        writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+                        tls = "tls ";
+                    }
+                    else if (command == "AUTH")
+                    {
+                        // The user name comes on the AUTH line or after it, then the password.
+                        for (int i = line.Split(' ').Length > 2 ? 1 : 0; i < 2; i++)
+                        {
+                            writer.WriteLine("334 ");
+                            lines.Add(tls + await reader.ReadLineAsync());
+                        }
+                        writer.WriteLine("235 ok");
+                    }
+                    else if (command == "DATA")
+                    {
+                        writer.WriteLine("354 go on");
+                        while ((line = await reader.ReadLineAsync()) != ".")
+                        {
+                            lines.Add(tls + line);
+                        }
+                        writer.WriteLine("250 ok");
+                    }
+                    else if (command == "QUIT")
+                    {
+                        writer.WriteLine("221 bye");
+                        break;
+                    }
+                    else
+                    {
+                        writer.WriteLine("250 ok");
+                    }
+                }
+            }
+            return lines;
         }
     }
 }
