@@ -44,12 +44,17 @@ namespace FromAzureBlobToAzureBlob
         {
             Scomp = listView.SelectedIndex;
             selected = (AzureToAzureServer)listView.SelectedItem;
-            // Rows with an id of zero or less never enable Select or Delete.
+            // Rows with an id of zero or less, like no row, leave Select and Delete disabled.
             if (selected != null && selected.id > 0)
             {
                 btnSelect.IsEnabled = true;
                 btnDElete.IsEnabled = true;
                 id = selected.id.ToString();
+            }
+            else
+            {
+                btnSelect.IsEnabled = false;
+                btnDElete.IsEnabled = false;
             }
         }
 

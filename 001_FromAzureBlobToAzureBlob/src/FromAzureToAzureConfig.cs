@@ -125,6 +125,12 @@ namespace FromAzureBlobToAzureBlob
             }
             XmlElement root = doc.DocumentElement;
             AzureToAzureServer ListaServerInDBa = null;
+            // A file that could not be loaded, such as an empty or damaged one, leaves the
+            // settings as Config reset them.
+            if (root == null)
+            {
+                return;
+            }
 
             foreach (XmlNode node in root.ChildNodes)
             {

@@ -207,7 +207,8 @@ namespace FromAzureBlobToAzureBlob
                 else
                 {
                     // Each early exit after validation re-enables the Copy button itself.
-                    // Otherwise only the summary code in CopyBlobs and PrintTaskProgress does so.
+                    // Otherwise only CopyBlobs, for an empty source, and the summary code in
+                    // CopyBlobs and PrintTaskProgress do so.
                     output = output + "ERROR." + Environment.NewLine;
                     WriteOutputTextBox(output);
                     UpdateButtonCopyState(true);
@@ -224,7 +225,8 @@ namespace FromAzureBlobToAzureBlob
                 if (okSorgente & okDestinazione)
                 {
                     // CopyBlobs is async void, so Copia resumes once CopyBlobs reaches its first
-                    // await. The Copy button stays disabled until a summary block re-enables it.
+                    // await. The Copy button stays disabled until a summary block, or CopyBlobs for
+                    // an empty source, re-enables it.
                     CopyBlobs(fromContainer, toContainer);
                 }
                 else
@@ -285,16 +287,20 @@ namespace FromAzureBlobToAzureBlob
             iprogressbar = 0;
 
             // With an empty source container the loop body never runs, so neither summary block
-            // runs.
+            // runs and the Copy button is re-enabled here.
+            if (FileSorgente == 0)
+            {
+                UpdateButtonCopyState(true);
+            }
             foreach (var src in srcBlobList)
             {
-                // The loop relies on every listed item being a block blob; the as-cast yields null
-                // for other blob types.
-                var srcBlob = src as Microsoft.WindowsAzure.Storage.Blob.CloudBlockBlob;
+                // The flat listing gives only blobs: block, page and append blobs are all copied,
+                // each as a blob of its own type.
+                var srcBlob = src as Microsoft.WindowsAzure.Storage.Blob.CloudBlob;
 
 
-                var sourceBlob = srcContainer.GetBlockBlobReference(srcBlob.Name);
-                var targetBlob = destContainer.GetBlockBlobReference(srcBlob.Name);
+                var sourceBlob = srcContainer.GetBlobReference(srcBlob.Name);
+                var targetBlob = destContainer.GetBlobReference(srcBlob.Name);
 
                 // Presence is judged by name alone. A destination blob with the same name but
                 // other content is left as it is and counted as not copied.
@@ -322,9 +328,9 @@ namespace FromAzureBlobToAzureBlob
                 }
                 else
                 {
-                    iprogressbar = iprogressbar + 1;
+                    System.Threading.Interlocked.Increment(ref iprogressbar);
 
-                    FileNonCopiati = FileNonCopiati + 1;
+                    System.Threading.Interlocked.Increment(ref FileNonCopiati);
 
                     await Task.Run(() => {
 
@@ -336,8 +342,8 @@ namespace FromAzureBlobToAzureBlob
                         UpdateProgressBar(iprogressbar);
                     });
                     // The summary runs in whichever path counts the last file: here for a skipped
-                    // file, and in PrintTaskProgress for a copied one. After validation it is the
-                    // only place that re-enables the Copy button.
+                    // file, and in PrintTaskProgress for a copied or failed one. For a source that
+                    // is not empty, it is the only place that re-enables the Copy button.
                     if (FileCopiati + FileNonCopiati == FileSorgente)
                     {
                         var srcBlobListDest = destContainer.ListBlobs("", true);
@@ -499,9 +505,9 @@ namespace FromAzureBlobToAzureBlob
         
         private async void PrintTaskProgress(Microsoft.WindowsAzure.Storage.Blob.CloudBlobContainer westContainer, string blobName)
         {
-            // GetBlobReferenceFromServer makes a request and fills CopyState. The cast holds
-            // because the target was created with GetBlockBlobReference.
-            var blob = (Microsoft.WindowsAzure.Storage.Blob.CloudBlockBlob)westContainer.GetBlobReferenceFromServer(blobName);
+            // GetBlobReferenceFromServer makes a request and fills CopyState. The copy has the
+            // source's blob type, so the reference is taken as a blob of any type.
+            var blob = (Microsoft.WindowsAzure.Storage.Blob.CloudBlob)westContainer.GetBlobReferenceFromServer(blobName);
 
             // CopyState is a snapshot taken when the reference was fetched, so the blob is fetched
             // again after each 20-second wait. Wait() blocks the current pool thread for the whole
@@ -515,26 +521,37 @@ namespace FromAzureBlobToAzureBlob
                 });
 
                 Task.Delay(TimeSpan.FromSeconds(20)).Wait();
-                blob = (Microsoft.WindowsAzure.Storage.Blob.CloudBlockBlob)westContainer.GetBlobReferenceFromServer(blobName);
+                blob = (Microsoft.WindowsAzure.Storage.Blob.CloudBlob)westContainer.GetBlobReferenceFromServer(blobName);
             }
 
+            // A failed or aborted copy leaves a destination blob too, so only a successful copy
+            // counts as copied.
+            bool copiato = blob.CopyState.Status == Microsoft.WindowsAzure.Storage.Blob.CopyStatus.Success;
             await Task.Run(() => {
 
-                WriteOutputTextBox("copied " + blob.Name);
+                WriteOutputTextBox((copiato ? "copied " : "not copied : ") + blob.Name);
             });
 
 
-            // Only a destination blob that can still be fetched counts toward FileCopiati and the
-            // progress bar.
+            // Only a destination blob that can still be fetched counts toward FileCopiati or
+            // FileNonCopiati and the progress bar. Copies end on pool threads, so the counters
+            // are incremented atomically.
             if (BlobExists(blob))
             {
-                iprogressbar = iprogressbar + 1;
+                System.Threading.Interlocked.Increment(ref iprogressbar);
                 await Task.Run(() => {
 
                     UpdateProgressBar(iprogressbar);
                 });
 
-                FileCopiati = FileCopiati + 1;
+                if (copiato)
+                {
+                    System.Threading.Interlocked.Increment(ref FileCopiati);
+                }
+                else
+                {
+                    System.Threading.Interlocked.Increment(ref FileNonCopiati);
+                }
 
                 if (FileCopiati + FileNonCopiati == FileSorgente)
                 {

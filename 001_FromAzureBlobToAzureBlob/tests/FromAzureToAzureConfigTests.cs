@@ -109,6 +109,16 @@ namespace FromAzureBlobToAzureBlob.Tests
         }
 
         [Fact]
+        public void AnEmptyFileStartsWithNoEntries()
+        {
+            config.Config(appName);
+            File.WriteAllText(config.file_config_app_xml, "");
+            config.Config(appName);
+            Assert.Empty(config.ListaServerInDB);
+            Assert.Equal("", config.EmailAddressUser);
+        }
+
+        [Fact]
         public void SavedEntriesComeBackRenumbered()
         {
             config.Config(appName);
