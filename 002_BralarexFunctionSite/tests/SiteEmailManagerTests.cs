@@ -213,7 +213,10 @@ namespace Bralarex.Function.Site.Tests
                     if (command == "EHLO")
                     {
                         writer.WriteLine("250-localhost");
-                        writer.WriteLine(tls == "" ? "250-STARTTLS" : "250-8BITMIME");
+                        if (tls == "")
+                        {
+                            writer.WriteLine("250-STARTTLS");
+                        }
                         writer.WriteLine("250 AUTH LOGIN");
                     }
                     else if (command == "STARTTLS")
