@@ -37,8 +37,7 @@ namespace FromAzureBlobToAzureBlob
             EmailAddressUser = "";
             string NomeDirectoryApplicazioneHome = "";
             string cuPath = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-            string outPath = cuPath;
-            string path = System.IO.Path.Combine(outPath, "Bralarex");
+            string path = System.IO.Path.Combine(cuPath, "Bralarex");
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -124,7 +123,7 @@ namespace FromAzureBlobToAzureBlob
             {
             }
             XmlElement root = doc.DocumentElement;
-            AzureToAzureServer ListaServerInDBa = null;
+            AzureToAzureServer server = null;
             // A file that could not be loaded, such as an empty or damaged one, leaves the
             // settings as Config reset them.
             if (root == null)
@@ -139,7 +138,7 @@ namespace FromAzureBlobToAzureBlob
                     // A missing value attribute falls back to "it-IT".
                     try
                     {
-                        dati = node.Attributes["value"].Value.ToString();
+                        dati = node.Attributes["value"].Value;
                     }
                     catch
                     {
@@ -171,7 +170,7 @@ namespace FromAzureBlobToAzureBlob
                         {
                             try
                             {
-                                dati = node2.Attributes["value"].Value.ToString();
+                                dati = node2.Attributes["value"].Value;
                             }
                             catch
                             {
@@ -199,10 +198,10 @@ namespace FromAzureBlobToAzureBlob
                             // Every Server element becomes an entry even if all its attributes are
                             // missing. An absent or empty attribute leaves that field at the
                             // object's default.
-                            ListaServerInDBa = new AzureToAzureServer();
+                            server = new AzureToAzureServer();
                             try
                             {
-                                dati = node2.Attributes["SourceName"].Value.ToString();
+                                dati = node2.Attributes["SourceName"].Value;
                             }
                             catch
                             {
@@ -210,11 +209,11 @@ namespace FromAzureBlobToAzureBlob
                             }
                             if (dati.Length > 0)
                             {
-                                ListaServerInDBa.sourcename = dati;
+                                server.sourcename = dati;
                             }
                             try
                             {
-                                dati = node2.Attributes["SourceKey"].Value.ToString();
+                                dati = node2.Attributes["SourceKey"].Value;
                             }
                             catch
                             {
@@ -222,11 +221,11 @@ namespace FromAzureBlobToAzureBlob
                             }
                             if (dati.Length > 0)
                             {
-                                ListaServerInDBa.sourcekey = dati;
+                                server.sourcekey = dati;
                             }
                             try
                             {
-                                dati = node2.Attributes["SourceContainer"].Value.ToString();
+                                dati = node2.Attributes["SourceContainer"].Value;
                             }
                             catch
                             {
@@ -234,11 +233,11 @@ namespace FromAzureBlobToAzureBlob
                             }
                             if (dati.Length > 0)
                             {
-                                ListaServerInDBa.sourcecontainer = dati;
+                                server.sourcecontainer = dati;
                             }
                             try
                             {
-                                dati = node2.Attributes["DestName"].Value.ToString();
+                                dati = node2.Attributes["DestName"].Value;
                             }
                             catch
                             {
@@ -246,11 +245,11 @@ namespace FromAzureBlobToAzureBlob
                             }
                             if (dati.Length > 0)
                             {
-                                ListaServerInDBa.destname = dati;
+                                server.destname = dati;
                             }
                             try
                             {
-                                dati = node2.Attributes["DestKey"].Value.ToString();
+                                dati = node2.Attributes["DestKey"].Value;
                             }
                             catch
                             {
@@ -258,11 +257,11 @@ namespace FromAzureBlobToAzureBlob
                             }
                             if (dati.Length > 0)
                             {
-                                ListaServerInDBa.destkey = dati;
+                                server.destkey = dati;
                             }
                             try
                             {
-                                dati = node2.Attributes["DestContainer"].Value.ToString();
+                                dati = node2.Attributes["DestContainer"].Value;
                             }
                             catch
                             {
@@ -270,11 +269,11 @@ namespace FromAzureBlobToAzureBlob
                             }
                             if (dati.Length > 0)
                             {
-                                ListaServerInDBa.descontainer = dati;
+                                server.descontainer = dati;
                             }
                             try
                             {
-                                dati = node2.Attributes["Description"].Value.ToString();
+                                dati = node2.Attributes["Description"].Value;
                             }
                             catch
                             {
@@ -282,11 +281,11 @@ namespace FromAzureBlobToAzureBlob
                             }
                             if (dati.Length > 0)
                             {
-                                ListaServerInDBa.description = dati;
+                                server.description = dati;
                             }
                             try
                             {
-                                dati = node2.Attributes["counter"].Value.ToString();
+                                dati = node2.Attributes["counter"].Value;
                             }
                             catch
                             {
@@ -296,9 +295,9 @@ namespace FromAzureBlobToAzureBlob
                             // FormatException out of this method.
                             if (dati.Length > 0)
                             {
-                                ListaServerInDBa.id = Convert.ToInt32(dati);
+                                server.id = Convert.ToInt32(dati);
                             }
-                            ListaServerInDB.Add(ListaServerInDBa);
+                            ListaServerInDB.Add(server);
                         }
                     }
                 }
@@ -312,72 +311,72 @@ namespace FromAzureBlobToAzureBlob
         public virtual void CreaFileConfigXml(string nomefile)
         {
             string dati = "";
-            XmlTextWriter writriter = new XmlTextWriter(nomefile, null);
-            writriter.Formatting = Formatting.Indented;
-            writriter.WriteStartDocument(false);
-            writriter.WriteComment(DateTime.Now.Date.ToString());
-            writriter.WriteStartElement("Configuration");
+            XmlTextWriter writer = new XmlTextWriter(nomefile, null);
+            writer.Formatting = Formatting.Indented;
+            writer.WriteStartDocument(false);
+            writer.WriteComment(DateTime.Now.Date.ToString());
+            writer.WriteStartElement("Configuration");
 
-            writriter.WriteStartElement("Language");
-            writriter.WriteStartAttribute("value");
+            writer.WriteStartElement("Language");
+            writer.WriteStartAttribute("value");
             dati = System.Threading.Thread.CurrentThread.CurrentUICulture.ToString();
-            writriter.WriteString(dati);
-            writriter.WriteEndAttribute();
-            writriter.WriteEndElement();
+            writer.WriteString(dati);
+            writer.WriteEndAttribute();
+            writer.WriteEndElement();
 
-            writriter.WriteStartElement("EmailAddresses");
+            writer.WriteStartElement("EmailAddresses");
             // Exactly one EmailAddress element is always written; it is empty when no user address
             // is known.
             dati = EmailAddressUser;
-            writriter.WriteStartElement("EmailAddress");
-            writriter.WriteStartAttribute("value");
-            writriter.WriteString(dati);
-            writriter.WriteEndAttribute();
-            writriter.WriteEndElement();
-            writriter.WriteEndElement();
+            writer.WriteStartElement("EmailAddress");
+            writer.WriteStartAttribute("value");
+            writer.WriteString(dati);
+            writer.WriteEndAttribute();
+            writer.WriteEndElement();
+            writer.WriteEndElement();
 
-            writriter.WriteStartElement("ServersAzure");
+            writer.WriteStartElement("ServersAzure");
             if (ListaServerInDB.Count > 0)
             {
                 // The counter is the 1-based position in the list, not the stored id. Ids 3 and 7
                 // are written as 1 and 2, so ids are renumbered on the next load.
                 int cont = 0;
-                foreach (AzureToAzureServer sUSO in ListaServerInDB)
+                foreach (AzureToAzureServer server in ListaServerInDB)
                 {
                     cont++;
-                    writriter.WriteStartElement("Server");
-                    writriter.WriteStartAttribute("counter");
-                    writriter.WriteString(cont.ToString());
-                    writriter.WriteEndAttribute();
-                    writriter.WriteStartAttribute("SourceName");
-                    writriter.WriteString(sUSO.sourcename);
-                    writriter.WriteEndAttribute();
+                    writer.WriteStartElement("Server");
+                    writer.WriteStartAttribute("counter");
+                    writer.WriteString(cont.ToString());
+                    writer.WriteEndAttribute();
+                    writer.WriteStartAttribute("SourceName");
+                    writer.WriteString(server.sourcename);
+                    writer.WriteEndAttribute();
                     // A null field is written as an empty attribute, like SourceName.
-                    writriter.WriteStartAttribute("SourceKey");
-                    writriter.WriteString(sUSO.sourcekey);
-                    writriter.WriteEndAttribute();
-                    writriter.WriteStartAttribute("SourceContainer");
-                    writriter.WriteString(sUSO.sourcecontainer);
-                    writriter.WriteEndAttribute();
-                    writriter.WriteStartAttribute("DestName");
-                    writriter.WriteString(sUSO.destname);
-                    writriter.WriteEndAttribute();
-                    writriter.WriteStartAttribute("DestKey");
-                    writriter.WriteString(sUSO.destkey);
-                    writriter.WriteEndAttribute();
-                    writriter.WriteStartAttribute("DestContainer");
-                    writriter.WriteString(sUSO.descontainer);
-                    writriter.WriteEndAttribute();
-                    writriter.WriteStartAttribute("Description");
-                    writriter.WriteString(sUSO.description);
-                    writriter.WriteEndAttribute();
-                    writriter.WriteEndElement();
+                    writer.WriteStartAttribute("SourceKey");
+                    writer.WriteString(server.sourcekey);
+                    writer.WriteEndAttribute();
+                    writer.WriteStartAttribute("SourceContainer");
+                    writer.WriteString(server.sourcecontainer);
+                    writer.WriteEndAttribute();
+                    writer.WriteStartAttribute("DestName");
+                    writer.WriteString(server.destname);
+                    writer.WriteEndAttribute();
+                    writer.WriteStartAttribute("DestKey");
+                    writer.WriteString(server.destkey);
+                    writer.WriteEndAttribute();
+                    writer.WriteStartAttribute("DestContainer");
+                    writer.WriteString(server.descontainer);
+                    writer.WriteEndAttribute();
+                    writer.WriteStartAttribute("Description");
+                    writer.WriteString(server.description);
+                    writer.WriteEndAttribute();
+                    writer.WriteEndElement();
                 }
             }
-            writriter.WriteEndElement();
-            writriter.WriteEndElement();
-            writriter.Flush();
-            writriter.Close();
+            writer.WriteEndElement();
+            writer.WriteEndElement();
+            writer.Flush();
+            writer.Close();
         }
 
         /// <summary>
@@ -386,20 +385,17 @@ namespace FromAzureBlobToAzureBlob
         /// </summary>
         public virtual void AggiornaFileConfigXmlAzienda()
         {
-            if (this != null)
+            try
             {
-                try
+                if (File.Exists(file_config_app_xml))
                 {
-                    if (File.Exists(file_config_app_xml))
-                    {
-                        File.Delete(file_config_app_xml);
-                    }                    
-                }
-                catch {}
-                finally
-                {
-                    CreaFileConfigXml(file_config_app_xml);
-                }
+                    File.Delete(file_config_app_xml);
+                }                    
+            }
+            catch {}
+            finally
+            {
+                CreaFileConfigXml(file_config_app_xml);
             }
         }
 
@@ -410,11 +406,11 @@ namespace FromAzureBlobToAzureBlob
         public int GeNuovoId()
         {
             int Nuovoid = 0;
-            foreach (AzureToAzureServer sUSO in ListaServerInDB)
+            foreach (AzureToAzureServer server in ListaServerInDB)
             {
-                if (sUSO.id > Nuovoid)
+                if (server.id > Nuovoid)
                 {
-                    Nuovoid = sUSO.id;
+                    Nuovoid = server.id;
                 }
             }
             Nuovoid++;
