@@ -282,7 +282,7 @@ namespace FromAzureBlobToAzureBlob
             // service again, three listings in all. With the flat listing, blobs in virtual
             // folders come back by full name and no directory items appear.
             var srcBlobList = srcContainer.ListBlobs("", true);
-            myprogressbar.Maximum = (double)srcBlobList.Count();
+            myprogressbar.Maximum = srcBlobList.Count();
             FileSorgente = srcBlobList.Count();
             iprogressbar = 0;
 
@@ -346,13 +346,13 @@ namespace FromAzureBlobToAzureBlob
                     // is not empty, it is the only place that re-enables the Copy button.
                     if (FileCopiati + FileNonCopiati == FileSorgente)
                     {
-                        var srcBlobListDest = destContainer.ListBlobs("", true);
+                        var destBlobList = destContainer.ListBlobs("", true);
 
                         // The destination count includes blobs that were already there, so it can
                         // exceed the copied count. Example: 10 source files, 3 of them already
                         // present, and 2 other files in the destination give copied 7, not copied
                         // 3, destination 12.
-                        FileDestinazione = srcBlobListDest.Count();
+                        FileDestinazione = destBlobList.Count();
 
 
                         output = "";
@@ -406,7 +406,7 @@ namespace FromAzureBlobToAzureBlob
             {
                 // UI thread
 
-                myprogressbar.Value = (double)value;
+                myprogressbar.Value = value;
             }
             else
             {
@@ -414,7 +414,7 @@ namespace FromAzureBlobToAzureBlob
 
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    myprogressbar.Value = (double)value;
+                    myprogressbar.Value = value;
                 }));
             }
         }
@@ -476,15 +476,15 @@ namespace FromAzureBlobToAzureBlob
             }
         }
 
-        public async Task AddBlobMetadataAsync(Microsoft.WindowsAzure.Storage.Blob.CloudBlob container)
+        public async Task AddBlobMetadataAsync(Microsoft.WindowsAzure.Storage.Blob.CloudBlob blob)
         {
             try
             {
                 // Add a new metadata name/value pair to the blob's metadata collection.
-                container.Metadata["category"] = "guidance";
+                blob.Metadata["category"] = "guidance";
 
                 // Call SetMetadataAsync to write metadata to the blob in Azure.
-                await container.SetMetadataAsync();
+                await blob.SetMetadataAsync();
             }
             catch (Microsoft.WindowsAzure.Storage.StorageException e)
             {
@@ -503,11 +503,11 @@ namespace FromAzureBlobToAzureBlob
             }
         }
         
-        private async void PrintTaskProgress(Microsoft.WindowsAzure.Storage.Blob.CloudBlobContainer westContainer, string blobName)
+        private async void PrintTaskProgress(Microsoft.WindowsAzure.Storage.Blob.CloudBlobContainer destContainer, string blobName)
         {
             // GetBlobReferenceFromServer makes a request and fills CopyState. The copy has the
             // source's blob type, so the reference is taken as a blob of any type.
-            var blob = (Microsoft.WindowsAzure.Storage.Blob.CloudBlob)westContainer.GetBlobReferenceFromServer(blobName);
+            var blob = (Microsoft.WindowsAzure.Storage.Blob.CloudBlob)destContainer.GetBlobReferenceFromServer(blobName);
 
             // CopyState is a snapshot taken when the reference was fetched, so the blob is fetched
             // again after each 20-second wait. Wait() blocks the current pool thread for the whole
@@ -521,7 +521,7 @@ namespace FromAzureBlobToAzureBlob
                 });
 
                 Task.Delay(TimeSpan.FromSeconds(20)).Wait();
-                blob = (Microsoft.WindowsAzure.Storage.Blob.CloudBlob)westContainer.GetBlobReferenceFromServer(blobName);
+                blob = (Microsoft.WindowsAzure.Storage.Blob.CloudBlob)destContainer.GetBlobReferenceFromServer(blobName);
             }
 
             // A failed or aborted copy leaves a destination blob too, so only a successful copy
@@ -555,12 +555,11 @@ namespace FromAzureBlobToAzureBlob
 
                 if (FileCopiati + FileNonCopiati == FileSorgente)
                 {
-                    var srcBlobListDest = westContainer.ListBlobs("", true);
+                    var destBlobList = destContainer.ListBlobs("", true);
 
-                    FileDestinazione = srcBlobListDest.Count();
+                    FileDestinazione = destBlobList.Count();
 
                     string output = "";
-                    output = "";
                     output = output + "**************************" + Environment.NewLine;
                     output = output + "SOURCE FILE NUMBER: " + FileSorgente.ToString() + Environment.NewLine;
                     output = output + "COPIED FILE NUMBER: " + FileCopiati.ToString() + Environment.NewLine;
@@ -1156,7 +1155,7 @@ namespace FromAzureBlobToAzureBlob
             // Reporting runs in the background and is not awaited, so the window opens without
             // waiting for the table service. It reads LicenzaStringa, which the constructor has
             // already loaded.
-            Task tsk = Task.Run(() => LogSuAzure());
+            Task.Run(() => LogSuAzure());
         }
 
         private void LogSuAzure()
