@@ -15,7 +15,7 @@ namespace FromAzureBlobToAzureBlob
 
         public List<AzureToAzureServer> ListaServerInDB { get; set; }
 
-        private int Scomp = 0;
+        private int selectedIndex = 0;
 
         public event CambiaStringa passaStringaId;
 
@@ -37,12 +37,12 @@ namespace FromAzureBlobToAzureBlob
             selected = null;
             btnSelect.IsEnabled = false;
             btnDElete.IsEnabled = false;
-            Scomp = 0;
+            selectedIndex = 0;
         }
 
         private void listView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Scomp = listView.SelectedIndex;
+            selectedIndex = listView.SelectedIndex;
             selected = (AzureToAzureServer)listView.SelectedItem;
             // Rows with an id of zero or less, like no row, leave Select and Delete disabled.
             if (selected != null && selected.id > 0)
