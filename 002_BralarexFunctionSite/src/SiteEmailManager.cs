@@ -181,9 +181,9 @@ namespace Bralarex.Function.Site
             //crea il messaggio
             MailMessage message = new MailMessage(mailfrom, mailto);
             messaggioErrore += (System.Environment.NewLine);
-            messaggioErrore += "mittente " + mailfrom.ToString();
+            messaggioErrore += "mittente " + mailfrom;
             messaggioErrore += (System.Environment.NewLine);
-            messaggioErrore += "destinatario " + mailto.ToString();
+            messaggioErrore += "destinatario " + mailto;
             message.Subject =soggetto + " - [" + nomeSito + "]";
             message.Body = "<html><head><meta content=\"text/html; charset=utf-8\" />";
 
@@ -206,13 +206,13 @@ namespace Bralarex.Function.Site
             }
             catch (SmtpException ex)
             {
-                System.Console.WriteLine(ex.Message.ToString());
-                return ex.Message.ToString() + " " + messaggioErrore;
+                System.Console.WriteLine(ex.Message);
+                return ex.Message + " " + messaggioErrore;
             }
             catch (Exception ex)
             {
-                System.Console.WriteLine(ex.Message.ToString());
-                return ex.Message.ToString() + " " + messaggioErrore;
+                System.Console.WriteLine(ex.Message);
+                return ex.Message + " " + messaggioErrore;
             }
             finally
             {
@@ -231,8 +231,6 @@ namespace Bralarex.Function.Site
             messaggio.IsBodyHtml = true;
             
             
-            System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient();
-            client.EnableSsl = false;
            await SendAsync(messaggio,"smtp.mailserver.example",25,"info@sender.example", "<SMTP_PASSWORD>");
         }
         public static string GetCss(string pathFilecss)
